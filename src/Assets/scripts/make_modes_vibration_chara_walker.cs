@@ -82,6 +82,13 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
         m.setIdentity();
         m.inverse();
         m.print("Matrix", true);
+        VerifyKS();
+        setPoseDefault();
+        buildCharacter();
+        if (build_modes)
+        {
+            buildModesVibration();
+        }
     }
 
     void VerifyKS()
@@ -164,6 +171,8 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
     void buildCharacter()
     {
+        chara = new Character(rootObjects, rootJoints, rootAngles, rootKs);
+        chara.mJointsChara = jointsChara;
     }
 
     void buildModesVibration()
@@ -460,7 +469,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
     void FixedUpdate()
     {
-
+        time_current++;
     }
 
     void check_change_ks()
@@ -480,6 +489,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-
+        show_values_ks();
     }
 }
