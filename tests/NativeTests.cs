@@ -1,7 +1,4 @@
-using System;
-using System.Collections.Generic;
 using MyCharacter;
-using MyJoint;
 using MyMatrix;
 using UnityEngine;
 using Xunit;
@@ -11,17 +8,7 @@ public class NativeTests : Scene
     [Fact]
     public void startInvertsTheIdentityAndWritesIt()
     {
-        ILogHandler unity = Debug.unityLogger.logHandler;
-        LogCapture console = new LogCapture();
-        Debug.unityLogger.logHandler = console;
-        try
-        {
-            new GameObject("walker").AddComponent<MakeModesVibrationCharaWalker>().gameObject.SendMessage("Start");
-        }
-        finally
-        {
-            Debug.unityLogger.logHandler = unity;
-        }
+        new GameObject("walker").AddComponent<MakeModesVibrationCharaWalker>().gameObject.SendMessage("Start");
         Assert.Equal(new[] { "1;0;", "0;1;" }, csvLines("Matrix"));
         Assert.Equal(new[] { "Log Matrix: \n\t1\t0\n", "Log Matrix: \n\t0\t1\n" }, console.lines);
     }
@@ -67,29 +54,9 @@ public class NativeTests : Scene
     [Fact]
     public void jointsLockedInXAndYUseThePlanarConstraint()
     {
-        List<GameObject> objs = new List<GameObject>();
-        List<ConfigurableJoint> joints = new List<ConfigurableJoint>();
-        List<JointChara> jointsChara = new List<JointChara>();
-        for (int i = 0; i < 3; i++)
-        {
-            GameObject part = new GameObject("part" + i);
-            part.AddComponent<Rigidbody>();
-            part.transform.position = new Vector3(i, 0.5f * i, 0);
-            part.transform.rotation = Quaternion.Euler(0, 0, 20 * i);
-            objs.Add(part);
-            if (i > 0)
-            {
-                ConfigurableJoint joint = part.AddComponent<ConfigurableJoint>();
-                joint.connectedBody = objs[i - 1].GetComponent<Rigidbody>();
-                joint.anchor = new Vector3(-0.5f, 0, 0);
-                joint.angularXMotion = ConfigurableJointMotion.Locked;
-                joint.angularYMotion = ConfigurableJointMotion.Locked;
-                joints.Add(joint);
-                jointsChara.Add(new JointChara { mJoint = joint, mChild = objs[i - 1], mParent = part, mIdChild = i - 1, mIdParent = i });
-            }
-        }
-        Character chara = new Character(objs, joints, new List<Quaternion>(), new List<Vector3>());
-        chara.mJointsChara = jointsChara;
+        Character chara = smallCharacter(new double[] { 1, 0, 0, 0, 0, 0 });
+        chara.mJoints[0].angularXMotion = ConfigurableJointMotion.Locked;
+        chara.mJoints[0].angularYMotion = ConfigurableJointMotion.Locked;
 
         Matrix N = chara.getN2D();
         Assert.Equal(18, N.rows);

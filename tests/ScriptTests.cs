@@ -25,46 +25,6 @@ public class ScriptTests : Scene
         Input.SetKeyDown(KeyCode.None);
     }
 
-    // A character of three parts in a chain: joint 0 free, joint 1 locked in X and Y.
-    // Its six modes are firstMode, then the unit vectors e1 to e5; the six rigid ones before them are zero.
-    static Character smallCharacter(double[] firstMode)
-    {
-        List<GameObject> objs = new List<GameObject>();
-        for (int i = 0; i < 3; i++)
-        {
-            GameObject part = new GameObject("part" + i);
-            part.AddComponent<Rigidbody>();
-            part.transform.position = new Vector3(0, i, 0);
-            objs.Add(part);
-        }
-        List<ConfigurableJoint> joints = new List<ConfigurableJoint>();
-        List<JointChara> jointsChara = new List<JointChara>();
-        for (int i = 1; i < 3; i++)
-        {
-            ConfigurableJoint joint = objs[i].AddComponent<ConfigurableJoint>();
-            joint.connectedBody = objs[i - 1].GetComponent<Rigidbody>();
-            joint.anchor = new Vector3(0, -0.5f, 0);
-            joints.Add(joint);
-            jointsChara.Add(new JointChara { mJoint = joint, mChild = objs[i - 1], mParent = objs[i], mIdChild = i - 1, mIdParent = i,
-                mRotationDesired = Quaternion.Euler(0, 30 * i, 0), mKs = new Vector3(100, 100, 100) });
-        }
-        joints[1].angularXMotion = ConfigurableJointMotion.Locked;
-        joints[1].angularYMotion = ConfigurableJointMotion.Locked;
-        List<Quaternion> targets = new List<Quaternion> { Quaternion.Euler(10, 0, 0), Quaternion.Euler(0, 0, 20) };
-        Character chara = new Character(objs, joints, targets, new List<Vector3>());
-        chara.mJointsChara = jointsChara;
-        Matrix modes = new Matrix(6, 12);
-        modes.setColumn(6, firstMode);
-        double[] freqs = new double[12];
-        for (int c = 7; c < 12; c++)
-        {
-            modes.data[c - 6, c] = 1;
-            freqs[c] = c - 5.5;
-        }
-        chara.setModesAndRealFrequencies(modes, freqs);
-        return chara;
-    }
-
     [Fact]
     public void modesAreNormalizedSignedAndSwitched()
     {
@@ -215,21 +175,11 @@ public class ScriptTests : Scene
     [Fact]
     public void logCallsReachUnitysLogger()
     {
-        ILogHandler unity = Debug.unityLogger.logHandler;
-        LogCapture console = new LogCapture();
-        Debug.unityLogger.logHandler = console;
-        try
-        {
-            MyLogHandler handler = new MyLogHandler();
-            new Logger(handler).Log("tag", "message");
-            Exception error = new InvalidOperationException("fault");
-            handler.LogException(error, null);
-            Assert.Equal(new[] { "Log tag: message" }, console.lines);
-            Assert.Same(error, Assert.Single(console.exceptions));
-        }
-        finally
-        {
-            Debug.unityLogger.logHandler = unity;
-        }
+        MyLogHandler handler = new MyLogHandler();
+        new Logger(handler).Log("tag", "message");
+        Exception error = new InvalidOperationException("fault");
+        handler.LogException(error, null);
+        Assert.Equal(new[] { "Log tag: message" }, console.lines);
+        Assert.Same(error, Assert.Single(console.exceptions));
     }
 }
