@@ -123,7 +123,11 @@ namespace UnityEngine
         }
     }
 
-    public class Collider : Component
+    public abstract class Collider : Component
+    {
+    }
+
+    public class CapsuleCollider : Collider
     {
     }
 

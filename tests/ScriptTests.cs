@@ -48,6 +48,13 @@ public class ScriptTests : Scene
         chara.setDeactiveAll();
         Assert.False(chara.hasActive());
         Assert.Equal("Active Modes\n", chara.activeModesText());
+
+        // A square mode matrix: its two modes keep all eight rows.
+        Matrix square = new Matrix(8, 8);
+        square.setIdentity();
+        chara.setModesAndRealFrequencies(square, new double[8]);
+        Assert.Equal(2, chara.mNaturalModes.Count);
+        Assert.Equal(new[] { "0;0;", "1;0;", "0;1;" }, csvLines("All_Modes")[5..]);
     }
 
     class Tolerance : IEqualityComparer<double>

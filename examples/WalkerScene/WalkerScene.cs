@@ -39,7 +39,7 @@ public static class WalkerScene
             Rigidbody body = part.AddComponent<Rigidbody>();
             body.mass = mass;
             body.inertiaTensor = inertia;
-            part.AddComponent<Collider>();
+            part.AddComponent<CapsuleCollider>();
             if (parent != null)
             {
                 ConfigurableJoint joint = part.AddComponent<ConfigurableJoint>();

@@ -233,7 +233,7 @@ namespace MyCharacter{
 			
 			mNaturalModes.Clear();
 			
-			Matrix new_modes = new Matrix(modes.cols - 6, modes.rows);
+			Matrix new_modes = new Matrix(modes.rows, modes.cols - 6);
 			
 			for(int i = 6; i < modes.cols; i++)
 			{

@@ -115,7 +115,9 @@ namespace MyMatrix
 						vec[(i * cols) + j] = data[i,j];
 					}
 				}
-				Marshal.Copy(getInverse(rows,cols,vec), vec, 0, rows*cols);
+				IntPtr t = getInverse(rows,cols,vec);
+				Marshal.Copy(t, vec, 0, rows*cols);
+				release(t);
 				for (int i = 0; i < rows; i++){
 					for (int j = 0; j < cols; j++){
 						w.data[i,j] = vec[i*cols + j];
@@ -374,6 +376,7 @@ namespace MyMatrix
             IntPtr t = getQFromQR(G.rows,G.cols,vec);
             vec = new double[(G.rows* G.rows)];            
             Marshal.Copy(t, vec, 0, Q.rows*Q.rows);
+            release(t);
             for (int i = 0; i < Q.rows; i++){
                 for (int j = 0; j < Q.rows; j++){
                     Q.data[i,j] = vec[i*Q.rows + j];

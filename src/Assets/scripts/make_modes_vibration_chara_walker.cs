@@ -210,6 +210,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
         IntPtr ptr = getEigenValuesAndVectors(M.rows, M.cols, m, K.rows, K.cols, k);
         double[] eigenvec_eigenval = new double[M.rows + M.rows * M.rows];
         Marshal.Copy(ptr, eigenvec_eigenval, 0, (int)(M.rows + M.rows * M.rows));
+        MyMatrix.Matrix.release(ptr);
         mat_mod = new MyMatrix.Matrix(M.rows, M.rows);
         vetor_freq = new double[(int)M.rows];
         for (int a = 0; a < M.rows; a++)
