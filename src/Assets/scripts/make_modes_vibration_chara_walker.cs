@@ -191,28 +191,28 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
         MyMatrix.Matrix rtt = rt.transpose();
         MyMatrix.Matrix M = (mass3 * mass1 * mass2);
         MyMatrix.Matrix K = (mass3 * rt * ks * rtt * mass2);
-        double[] m = new double[(int)M.cols * (int)M.rows];
+        double[] m = new double[M.cols * M.rows];
         for (int a = 0; a < M.rows; a++)
         {
             for (int b = 0; b < M.cols; b++)
             {
-                m[a * (int)M.cols + b] = M.data[a, b];
+                m[a * M.cols + b] = M.data[a, b];
             }
         }
-        double[] k = new double[(int)K.cols * (int)K.rows];
+        double[] k = new double[K.cols * K.rows];
         for (int a = 0; a < K.rows; a++)
         {
             for (int b = 0; b < K.cols; b++)
             {
-                k[a * (int)K.cols + b] = K.data[a, b];
+                k[a * K.cols + b] = K.data[a, b];
             }
         }
         IntPtr ptr = getEigenValuesAndVectors(M.rows, M.cols, m, K.rows, K.cols, k);
         double[] eigenvec_eigenval = new double[M.rows + M.rows * M.rows];
-        Marshal.Copy(ptr, eigenvec_eigenval, 0, (int)(M.rows + M.rows * M.rows));
+        Marshal.Copy(ptr, eigenvec_eigenval, 0, M.rows + M.rows * M.rows);
         MyMatrix.Matrix.release(ptr);
         mat_mod = new MyMatrix.Matrix(M.rows, M.rows);
-        vetor_freq = new double[(int)M.rows];
+        vetor_freq = new double[M.rows];
         for (int a = 0; a < M.rows; a++)
         {
             vetor_freq[a] = System.Math.Sqrt(eigenvec_eigenval[a]) / (2 * System.Math.PI);
