@@ -335,7 +335,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[0];
                         joint.mRotationDesiredEuler = rootAngles2[0];
                         index_i = 0;
-                        Vector3 ks = rootDefaultKs[0];
                     }
                     if (node.name == "chest" & joint_node.connectedBody.name == "spine")
                     {
@@ -344,7 +343,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[1];
                         joint.mRotationDesiredEuler = rootAngles2[1];
                         index_i = 0;
-                        Vector3 ks = rootDefaultKs[0];
                     }
                     if (node.name == "head" & joint_node.connectedBody.name == "chest")
                     {
@@ -353,7 +351,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[2];
                         joint.mRotationDesiredEuler = rootAngles2[2];
                         index_i = 1;
-                        Vector3 ks = rootDefaultKs[1];
                     }
                     if (node.name == "upper_arm_R" & joint_node.connectedBody.name == "chest")
                     {
@@ -362,7 +359,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[3];
                         joint.mRotationDesiredEuler = rootAngles2[3];
                         index_i = 2;
-                        Vector3 ks = rootDefaultKs[2];
                     }
                     if (node.name == "upper_arm_L" & joint_node.connectedBody.name == "chest")
                     {
@@ -371,7 +367,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[4];
                         joint.mRotationDesiredEuler = rootAngles2[4];
                         index_i = 2;
-                        Vector3 ks = rootDefaultKs[2];
                     }
                     if (node.name == "lower_arm_R" & joint_node.connectedBody.name == "upper_arm_R")
                     {
@@ -380,7 +375,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[5];
                         joint.mRotationDesiredEuler = rootAngles2[5];
                         index_i = 3;
-                        Vector3 ks = rootDefaultKs[3];
                     }
                     if (node.name == "lower_arm_L" & joint_node.connectedBody.name == "upper_arm_L")
                     {
@@ -389,7 +383,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[6];
                         joint.mRotationDesiredEuler = rootAngles2[6];
                         index_i = 3;
-                        Vector3 ks = rootDefaultKs[3];
                     }
                     if (node.name == "thighR" & joint_node.connectedBody.name == "hips")
                     {
@@ -398,7 +391,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[7];
                         joint.mRotationDesiredEuler = rootAngles2[7];
                         index_i = 4;
-                        Vector3 ks = rootDefaultKs[4];
                     }
                     if (node.name == "thighL" & joint_node.connectedBody.name == "hips")
                     {
@@ -407,7 +399,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[8];
                         joint.mRotationDesiredEuler = rootAngles2[8];
                         index_i = 4;
-                        Vector3 ks = rootDefaultKs[4];
                     }
                     if (node.name == "shinR" & joint_node.connectedBody.name == "thighR")
                     {
@@ -416,7 +407,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[9];
                         joint.mRotationDesiredEuler = rootAngles2[9];
                         index_i = 5;
-                        Vector3 ks = rootDefaultKs[5];
                     }
                     if (node.name == "shinL" & joint_node.connectedBody.name == "thighL")
                     {
@@ -425,7 +415,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[10];
                         joint.mRotationDesiredEuler = rootAngles2[10];
                         index_i = 5;
-                        Vector3 ks = rootDefaultKs[5];
                     }
                     if (node.name == "footR" & joint_node.connectedBody.name == "shinR")
                     {
@@ -434,7 +423,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[11];
                         joint.mRotationDesiredEuler = rootAngles2[11];
                         index_i = 6;
-                        Vector3 ks = rootDefaultKs[6];
                     }
                     if (node.name == "footL" & joint_node.connectedBody.name == "shinL")
                     {
@@ -443,7 +431,6 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                         joint.mRotationDesired = rootAngles[12];
                         joint.mRotationDesiredEuler = rootAngles2[12];
                         index_i = 6;
-                        Vector3 ks = rootDefaultKs[6];
                     }
                     JointDrive jd = new JointDrive { positionSpring = 20000f, positionDamper = 800f, maximumForce = 25000f };
                     joint_node.slerpDrive = jd;
