@@ -14,7 +14,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
     private List<GameObject> rootObjects = new List<GameObject>();
     private List<ConfigurableJoint> rootJoints = new List<ConfigurableJoint>();
     private List<Quaternion> rootAngles = new List<Quaternion>();
-    private List<Vector3> rootAngles2 = new List<Vector3>();
+    private List<Vector3> rootAnglesEuler = new List<Vector3>();
     private List<Vector3> rootKs = new List<Vector3>();
     public List<MyJoint.JointChara> jointsChara = new List<MyJoint.JointChara>();
     public static List<Vector3> rootDefaultKs = new List<Vector3>();
@@ -41,10 +41,10 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
     private GameObject thighR;
     private GameObject shinR;
     private GameObject footR;
-    private GameObject armL;
     private GameObject forearmL;
-    private GameObject armR;
+    private GameObject armL;
     private GameObject forearmR;
+    private GameObject armR;
     public bool individual_mode;
     public int mode_display = 0;
 
@@ -127,7 +127,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
         rootJoints.Clear();
         rootAngles.Clear();
         jointsChara.Clear();
-        rootAngles2.Clear();
+        rootAnglesEuler.Clear();
         rootAngles.Add(Quaternion.Euler(0f, 0f, 0f));// spine
         rootAngles.Add(Quaternion.Euler(0f, 0f, 0f));// chest
         rootAngles.Add(Quaternion.Euler(0f, 0f, 0f));// head
@@ -147,24 +147,24 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
         rootAngles.Add(Quaternion.Euler(0f, 0f, 0f));// lfoot
 
 
-        //rootAngles2
-        rootAngles2.Add(new Vector3(0f, 0f, 0f));// spine
-        rootAngles2.Add(new Vector3(0f, 0f, 0f));// chest
-        rootAngles2.Add(new Vector3(0f, 0f, 0f));// head
-        rootAngles2.Add(new Vector3(20f, 80f, 0f));// rarm
-        rootAngles2.Add(new Vector3(20f, -80f, 0f));// larm
-        rootAngles2.Add(new Vector3(95f, 0f, 0f));// rforearm
+        //rootAnglesEuler
+        rootAnglesEuler.Add(new Vector3(0f, 0f, 0f));// spine
+        rootAnglesEuler.Add(new Vector3(0f, 0f, 0f));// chest
+        rootAnglesEuler.Add(new Vector3(0f, 0f, 0f));// head
+        rootAnglesEuler.Add(new Vector3(20f, 80f, 0f));// rarm
+        rootAnglesEuler.Add(new Vector3(20f, -80f, 0f));// larm
+        rootAnglesEuler.Add(new Vector3(95f, 0f, 0f));// rforearm
 
-        rootAngles2.Add(new Vector3(95f, 0f, 0f));// lforearm
-        rootAngles2.Add(new Vector3(-15f, 5f, 0f));// rthigh
+        rootAnglesEuler.Add(new Vector3(95f, 0f, 0f));// lforearm
+        rootAnglesEuler.Add(new Vector3(-15f, 5f, 0f));// rthigh
 
-        rootAngles2.Add(new Vector3(-15f, -5f, 0f));// lthigh
-        rootAngles2.Add(new Vector3(35f, 0f, 0f));// rshin
+        rootAnglesEuler.Add(new Vector3(-15f, -5f, 0f));// lthigh
+        rootAnglesEuler.Add(new Vector3(35f, 0f, 0f));// rshin
 
-        rootAngles2.Add(new Vector3(35f, 0f, 0f));// lshin
-        rootAngles2.Add(new Vector3(0f, 0f, 0f));// rfoot
+        rootAnglesEuler.Add(new Vector3(35f, 0f, 0f));// lshin
+        rootAnglesEuler.Add(new Vector3(0f, 0f, 0f));// rfoot
 
-        rootAngles2.Add(new Vector3(0f, 0f, 0f));// lfoot
+        rootAnglesEuler.Add(new Vector3(0f, 0f, 0f));// lfoot
 
         ConfigureCharacter();
     }
@@ -183,14 +183,14 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
         }
         MyMatrix.Matrix mat_mod;
         double[] vetor_freq;
-        MyMatrix.Matrix mass1 = chara.getM();
-        MyMatrix.Matrix mass2 = chara.getN();
-        MyMatrix.Matrix mass3 = mass2.transpose();
+        MyMatrix.Matrix mass = chara.getM();
+        MyMatrix.Matrix n = chara.getN();
+        MyMatrix.Matrix nt = n.transpose();
         MyMatrix.Matrix ks = chara.getK();
         MyMatrix.Matrix rt = chara.getRt();
         MyMatrix.Matrix rtt = rt.transpose();
-        MyMatrix.Matrix M = (mass3 * mass1 * mass2);
-        MyMatrix.Matrix K = (mass3 * rt * ks * rtt * mass2);
+        MyMatrix.Matrix M = nt * mass * n;
+        MyMatrix.Matrix K = nt * rt * ks * rtt * n;
         double[] m = new double[M.cols * M.rows];
         for (int a = 0; a < M.rows; a++)
         {
@@ -225,7 +225,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                 mat_mod.setValue(a, b, eigenvec_eigenval[M.rows + a * M.rows + b]);
             }
         }
-        MyMatrix.Matrix modes = rtt * mass2 * mat_mod;
+        MyMatrix.Matrix modes = rtt * n * mat_mod;
         chara.setModesAndRealFrequencies(modes, vetor_freq);
     }
 
@@ -236,68 +236,68 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
     void ConfigureCharacter()
     {
-        foreach (Transform i_life in this.GetComponentsInChildren<Transform>())
+        foreach (Transform part in this.GetComponentsInChildren<Transform>())
         {
-            switch (i_life.name)
+            switch (part.name)
             {
                 case "hips":
-                    hips = i_life.gameObject;
+                    hips = part.gameObject;
                     root_body = hips.GetComponent<Rigidbody>();
                     break;
                 case "spine":
-                    spine = i_life.gameObject;
+                    spine = part.gameObject;
                     break;
                 case "head":
-                    head = i_life.gameObject;
+                    head = part.gameObject;
                     break;
                 case "chest":
-                    chest = i_life.gameObject;
+                    chest = part.gameObject;
                     break;
                 case "thighL":
-                    thighL = i_life.gameObject;
+                    thighL = part.gameObject;
                     break;
                 case "thighR":
-                    thighR = i_life.gameObject;
+                    thighR = part.gameObject;
                     break;
                 case "shinR":
-                    shinR = i_life.gameObject;
+                    shinR = part.gameObject;
                     break;
                 case "shinL":
-                    shinL = i_life.gameObject;
+                    shinL = part.gameObject;
                     break;
                 case "footR":
-                    footR = i_life.gameObject;
+                    footR = part.gameObject;
                     break;
                 case "footL":
-                    footL = i_life.gameObject;
+                    footL = part.gameObject;
                     break;
                 case "upper_arm_R":
-                    forearmR = i_life.gameObject;
+                    armR = part.gameObject;
                     break;
                 case "upper_arm_L":
-                    forearmL = i_life.gameObject;
+                    armL = part.gameObject;
                     break;
                 case "lower_arm_R":
-                    armR = i_life.gameObject;
+                    forearmR = part.gameObject;
                     break;
                 case "lower_arm_L":
-                    armL = i_life.gameObject;
+                    forearmL = part.gameObject;
                     break;
             }
         }
         if (hips != null && chest != null && spine != null && head != null &&
             thighL != null && shinL != null && footL != null &&
             thighR != null && footR != null && shinR != null &&
-            armL != null && forearmL != null && armR != null && forearmR != null)
+            forearmL != null && armL != null && forearmR != null && armR != null)
         {
             rootObjects.Add(hips);
             rootObjects.Add(spine);
             rootObjects.Add(chest);
             rootObjects.Add(head);
-            rootObjects.Add(armR);
-            rootObjects.Add(armL);
             rootObjects.Add(forearmR);
             rootObjects.Add(forearmL);
+            rootObjects.Add(armR);
+            rootObjects.Add(armL);
             rootObjects.Add(thighR);
             rootObjects.Add(thighL);
             rootObjects.Add(shinR);
@@ -326,14 +326,14 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
                     joint.mIdChild = rootObjects.FindIndex(d => d == joint.mChild);
                     joint.mIdParent = rootObjects.FindIndex(d => d == joint.mParent);
                     joint.mRotationDesired = rootAngles[0];
-                    joint.mRotationDesiredEuler = rootAngles2[0];
+                    joint.mRotationDesiredEuler = rootAnglesEuler[0];
 
                     if (node.name == "spine" & joint_node.connectedBody.name == "hips")
                     {
 
                         joint_node.targetRotation = rootAngles[0];
                         joint.mRotationDesired = rootAngles[0];
-                        joint.mRotationDesiredEuler = rootAngles2[0];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[0];
                         index_i = 0;
                     }
                     if (node.name == "chest" & joint_node.connectedBody.name == "spine")
@@ -341,7 +341,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[1];
                         joint.mRotationDesired = rootAngles[1];
-                        joint.mRotationDesiredEuler = rootAngles2[1];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[1];
                         index_i = 0;
                     }
                     if (node.name == "head" & joint_node.connectedBody.name == "chest")
@@ -349,7 +349,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[2];
                         joint.mRotationDesired = rootAngles[2];
-                        joint.mRotationDesiredEuler = rootAngles2[2];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[2];
                         index_i = 1;
                     }
                     if (node.name == "upper_arm_R" & joint_node.connectedBody.name == "chest")
@@ -357,7 +357,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[3];
                         joint.mRotationDesired = rootAngles[3];
-                        joint.mRotationDesiredEuler = rootAngles2[3];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[3];
                         index_i = 2;
                     }
                     if (node.name == "upper_arm_L" & joint_node.connectedBody.name == "chest")
@@ -365,7 +365,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[4];
                         joint.mRotationDesired = rootAngles[4];
-                        joint.mRotationDesiredEuler = rootAngles2[4];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[4];
                         index_i = 2;
                     }
                     if (node.name == "lower_arm_R" & joint_node.connectedBody.name == "upper_arm_R")
@@ -373,7 +373,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[5];
                         joint.mRotationDesired = rootAngles[5];
-                        joint.mRotationDesiredEuler = rootAngles2[5];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[5];
                         index_i = 3;
                     }
                     if (node.name == "lower_arm_L" & joint_node.connectedBody.name == "upper_arm_L")
@@ -381,7 +381,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[6];
                         joint.mRotationDesired = rootAngles[6];
-                        joint.mRotationDesiredEuler = rootAngles2[6];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[6];
                         index_i = 3;
                     }
                     if (node.name == "thighR" & joint_node.connectedBody.name == "hips")
@@ -389,7 +389,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[7];
                         joint.mRotationDesired = rootAngles[7];
-                        joint.mRotationDesiredEuler = rootAngles2[7];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[7];
                         index_i = 4;
                     }
                     if (node.name == "thighL" & joint_node.connectedBody.name == "hips")
@@ -397,7 +397,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[8];
                         joint.mRotationDesired = rootAngles[8];
-                        joint.mRotationDesiredEuler = rootAngles2[8];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[8];
                         index_i = 4;
                     }
                     if (node.name == "shinR" & joint_node.connectedBody.name == "thighR")
@@ -405,7 +405,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[9];
                         joint.mRotationDesired = rootAngles[9];
-                        joint.mRotationDesiredEuler = rootAngles2[9];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[9];
                         index_i = 5;
                     }
                     if (node.name == "shinL" & joint_node.connectedBody.name == "thighL")
@@ -413,7 +413,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[10];
                         joint.mRotationDesired = rootAngles[10];
-                        joint.mRotationDesiredEuler = rootAngles2[10];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[10];
                         index_i = 5;
                     }
                     if (node.name == "footR" & joint_node.connectedBody.name == "shinR")
@@ -421,7 +421,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[11];
                         joint.mRotationDesired = rootAngles[11];
-                        joint.mRotationDesiredEuler = rootAngles2[11];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[11];
                         index_i = 6;
                     }
                     if (node.name == "footL" & joint_node.connectedBody.name == "shinL")
@@ -429,7 +429,7 @@ public class MakeModesVibrationCharaWalker : MonoBehaviour
 
                         joint_node.targetRotation = rootAngles[12];
                         joint.mRotationDesired = rootAngles[12];
-                        joint.mRotationDesiredEuler = rootAngles2[12];
+                        joint.mRotationDesiredEuler = rootAnglesEuler[12];
                         index_i = 6;
                     }
                     JointDrive jd = new JointDrive { positionSpring = 20000f, positionDamper = 800f, maximumForce = 25000f };
