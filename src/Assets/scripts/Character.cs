@@ -76,8 +76,7 @@ namespace MyCharacter{
             int numJ = mJoints.Count;
             int numR = 0;
             int numObj = mObjects.Count;
-            int totalJ = numR;
-            Matrix G = new Matrix(numJ * 3 + totalJ * 3, numObj * 6);
+            Matrix G = new Matrix(numJ * 3 + numR * 3, numObj * 6);
 
 
             for (int i = 0; i < mJointsChara.Count; i++)
@@ -108,8 +107,7 @@ namespace MyCharacter{
             int numJ = mJoints.Count;
             int numR = 0;
             int numObj = mObjects.Count;
-            int totalJ = numR;
-            Matrix G = new Matrix(numJ * 5 + totalJ * 3, numObj * 6);
+            Matrix G = new Matrix(numJ * 5 + numR * 3, numObj * 6);
 
 
             for (int i = 0; i < numJ; i++)
@@ -174,10 +172,7 @@ namespace MyCharacter{
 
             Matrix G_p = getG().transpose();
 
-            Matrix QG = new Matrix(G_p.rows, G_p.rows);
-
-            
-            QG = Matrix.getQFromQRFactoration(G_p);
+            Matrix QG = Matrix.getQFromQRFactoration(G_p);
 
             N.getSubmatrix(0, 3 * numJoints + 3 * numRest, QG);
 
@@ -201,12 +196,12 @@ namespace MyCharacter{
                  }
             }
 
-            int writereadperjoint = 3;
+            int constraintsPerJoint = 3;
             if (joints2D)
             {
-                writereadperjoint = 5;
+                constraintsPerJoint = 5;
             }
-            Matrix N = new Matrix(numObj * 6, numObj * 6 - writereadperjoint * numJoints - 3 * numRest);
+            Matrix N = new Matrix(numObj * 6, numObj * 6 - constraintsPerJoint * numJoints - 3 * numRest);
 
             Matrix G_p;
 
@@ -218,12 +213,9 @@ namespace MyCharacter{
             {
                 G_p = getG().transpose();
             }
-            Matrix QG = new Matrix(G_p.rows, G_p.rows);
+            Matrix QG = Matrix.getQFromQRFactoration(G_p);
 
-
-            QG = Matrix.getQFromQRFactoration(G_p);
-
-            N.getSubmatrix(0, writereadperjoint * numJoints + 3 * numRest, QG);
+            N.getSubmatrix(0, constraintsPerJoint * numJoints + 3 * numRest, QG);
 
             return N;
         }
