@@ -46,11 +46,11 @@ namespace MyMatrix
 
 		public double[] getColumn(int i)
 		{
-			double[] row = new double[rows];
+			double[] column = new double[rows];
 			for (int j = 0; j < rows; j++){
-				row[j] = data[j,i];
+				column[j] = data[j,i];
 			}
-			return row;
+			return column;
 		}
 
 		public void setColumn(int i,double[] values)
@@ -89,10 +89,6 @@ namespace MyMatrix
 		// Take a sub part of a matrix
 		public void getSubmatrix(int i, int j, Matrix M)
 		{
-			int rows = this.rows;
-			int cols = this.cols;
-			int M_rows = M.rows;
-			int M_cols = M.cols;
 			for(int x = 0; x < rows; x++)
 			{
 				for(int y = 0; y < cols; y++)
@@ -295,11 +291,11 @@ namespace MyMatrix
             if (a.cols == b.rows)
             {
                 Matrix result = new Matrix(a.rows, b.cols);
-                int colA = a.rows;
+                int rowA = a.rows;
                 int colB = b.cols;
                 int rowB = b.rows; 
 
-                for (int i = 0; i < colA; i++)
+                for (int i = 0; i < rowA; i++)
                 {
                     for (int j = 0; j < colB; j++)
                     {
